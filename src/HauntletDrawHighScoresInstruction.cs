@@ -1,4 +1,5 @@
 using System;
+using Meldator.NeoRetroBox.Instructions;
 
 namespace Meldator.NeoRetroBox.Hauntlet {
     /// <summary>

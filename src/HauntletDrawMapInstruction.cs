@@ -1,4 +1,5 @@
 using System;
+using Meldator.NeoRetroBox.Instructions;
 using UnityDebug = UnityEngine.Debug;
 
 namespace Meldator.NeoRetroBox.Hauntlet

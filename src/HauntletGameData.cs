@@ -1,4 +1,5 @@
 using InspectorToolkit;
+using Meldator.NeoRetroBox.Instructions;
 using Meldator.NeoRetroBox.UI.InGame;
 using UnityEngine;
 using System.Collections.Generic;
@@ -53,6 +54,9 @@ namespace Meldator.NeoRetroBox.Hauntlet
 
             frameBuffer.RegisterCustomInstruction<HauntletCreateGameParticlesInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.CreateGameParticles);
             renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.CreateGameParticles, ExecuteCreateGameParticles);
+
+            frameBuffer.RegisterCustomInstruction<HauntletDrawHighScoresInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHighScores);
+            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHighScores, ExecuteDrawHighScores);
         }
 
         public override void UpdateGame()
@@ -144,6 +148,25 @@ namespace Meldator.NeoRetroBox.Hauntlet
             }
         }
 
+        private void ExecuteDrawHighScores(Instruction instruction)
+        {
+            var drawHighScoresInstruction = instruction as HauntletDrawHighScoresInstruction;
+            if (drawHighScoresInstruction.hasExecuted) return;
+            drawHighScoresInstruction.hasExecuted = true;
+
+            customInstructionList.Clear();
+
+            int startIndex = frameBuffer.InstructionCount;
+            gameCode.Draw_High_Scores();
+            int length = frameBuffer.InstructionCount - startIndex;
+            frameBuffer.ExtractInstructions(startIndex, length, customInstructionList);
+
+            foreach (Instruction tileMapInstruction in customInstructionList)
+            {
+                renderController.ExecuteInstruction(tileMapInstruction);
+            }
+        }
+
         private void ExecuteCreateGameParticles(Instruction instruction)
         {
             var createGameParticlesInstruction = instruction as HauntletCreateGameParticlesInstruction;
@@ -198,8 +221,7 @@ namespace Meldator.NeoRetroBox.Hauntlet
         [ButtonMethod(PlayModeVisibility.PlayModeOnly, ButtonMethodDrawOrder.BeforeInspector)]
         void Gain5000Points()
         {
-            // Adds 50 to the score, whatever the method name says.
-            gameCode.score += 50;
+            gameCode.score += 5000;
         }
     }
 }
