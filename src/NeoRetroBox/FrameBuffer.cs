@@ -80,12 +80,12 @@ namespace Meldator.NeoRetroBox
         public void Deserialize(byte[] bytes, int length)
         {
             Clear();
-            int readIndex = 0;
-            while (readIndex < length)
+            int byteIndex = 0;
+            while (byteIndex < length)
             {
-                InstructionUtil.UnpackTypeAndCompression(bytes[readIndex++], out InstructionType type, out InstructionCompression compression);
+                InstructionUtil.UnpackTypeAndCompression(bytes[byteIndex++], out InstructionType type, out InstructionCompression compression);
                 Instruction instruction = factories[type]();
-                instruction.Deserialize(compression, bytes, ref readIndex);
+                instruction.Deserialize(compression, bytes, ref byteIndex);
                 instructions.Add(instruction);
             }
         }
