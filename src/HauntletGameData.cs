@@ -43,20 +43,20 @@ namespace Meldator.NeoRetroBox.Hauntlet
             base.Initialize(gameParameters);
             // Each custom type is registered on both sides: the frame buffer learns how to create
             // the instruction and the render controller learns how to run it.
-            frameBuffer.RegisterCustomInstruction<HauntletDrawMapInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawMap);
-            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawMap, ExecuteDrawMap);
+            frameBuffer.RegisterCustomInstruction<HauntletDrawMapInstruction>((InstructionType)CustomInstructionType.DrawMap);
+            renderController.RegisterCustomExecute((InstructionType)CustomInstructionType.DrawMap, ExecuteDrawMap);
 
-            frameBuffer.RegisterCustomInstruction<HauntletDrawHudInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHud);
-            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHud, ExecuteDrawHud);
+            frameBuffer.RegisterCustomInstruction<HauntletDrawHudInstruction>((InstructionType)CustomInstructionType.DrawHud);
+            renderController.RegisterCustomExecute((InstructionType)CustomInstructionType.DrawHud, ExecuteDrawHud);
 
-            frameBuffer.RegisterCustomInstruction<HauntletDrawMenuParticlesInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawMenuParticles);
-            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawMenuParticles, ExecuteDrawMenuParticles);
+            frameBuffer.RegisterCustomInstruction<HauntletDrawMenuParticlesInstruction>((InstructionType)CustomInstructionType.DrawMenuParticles);
+            renderController.RegisterCustomExecute((InstructionType)CustomInstructionType.DrawMenuParticles, ExecuteDrawMenuParticles);
 
-            frameBuffer.RegisterCustomInstruction<HauntletCreateGameParticlesInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.CreateGameParticles);
-            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.CreateGameParticles, ExecuteCreateGameParticles);
+            frameBuffer.RegisterCustomInstruction<HauntletCreateGameParticlesInstruction>((InstructionType)CustomInstructionType.CreateGameParticles);
+            renderController.RegisterCustomExecute((InstructionType)CustomInstructionType.CreateGameParticles, ExecuteCreateGameParticles);
 
-            frameBuffer.RegisterCustomInstruction<HauntletDrawHighScoresInstruction>((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHighScores);
-            renderController.RegisterCustomExecute((Meldator.NeoRetroBox.Instructions.InstructionType)CustomInstructionType.DrawHighScores, ExecuteDrawHighScores);
+            frameBuffer.RegisterCustomInstruction<HauntletDrawHighScoresInstruction>((InstructionType)CustomInstructionType.DrawHighScores);
+            renderController.RegisterCustomExecute((InstructionType)CustomInstructionType.DrawHighScores, ExecuteDrawHighScores);
         }
 
         public override void UpdateGame()
@@ -100,7 +100,7 @@ namespace Meldator.NeoRetroBox.Hauntlet
 
             // A pending batch pixel instruction is flushed before the HUD is recorded, so it is
             // drawn beneath the HUD.
-            if (frameBuffer.PeekInstruction() is Meldator.NeoRetroBox.Instructions.BatchSetPixelAllColorsInstruction)
+            if (frameBuffer.PeekInstruction() is BatchSetPixelAllColorsInstruction)
             {
                 renderController.ExecuteInstruction(frameBuffer.PopInstruction());
             }
