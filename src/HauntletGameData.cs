@@ -116,9 +116,9 @@ namespace Meldator.NeoRetroBox.Hauntlet
             // waiting in the queue.
             frameBuffer.ExtractInstructions(startIndex, length, customInstructionList);
 
-            foreach (Instruction tileMapInstruction in customInstructionList)
+            foreach (Instruction customInstruction in customInstructionList)
             {
-                renderController.ExecuteInstruction(tileMapInstruction);
+                renderController.ExecuteInstruction(customInstruction);
             }
         }
 
@@ -142,9 +142,9 @@ namespace Meldator.NeoRetroBox.Hauntlet
             int length = frameBuffer.InstructionCount - startIndex;
             frameBuffer.ExtractInstructions(startIndex, length, customInstructionList);
 
-            foreach (Instruction tileMapInstruction in customInstructionList)
+            foreach (Instruction customInstruction in customInstructionList)
             {
-                renderController.ExecuteInstruction(tileMapInstruction);
+                renderController.ExecuteInstruction(customInstruction);
             }
         }
 
@@ -161,9 +161,9 @@ namespace Meldator.NeoRetroBox.Hauntlet
             int length = frameBuffer.InstructionCount - startIndex;
             frameBuffer.ExtractInstructions(startIndex, length, customInstructionList);
 
-            foreach (Instruction tileMapInstruction in customInstructionList)
+            foreach (Instruction customInstruction in customInstructionList)
             {
-                renderController.ExecuteInstruction(tileMapInstruction);
+                renderController.ExecuteInstruction(customInstruction);
             }
         }
 
