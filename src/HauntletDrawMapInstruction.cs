@@ -55,8 +55,7 @@ namespace Meldator.NeoRetroBox.Hauntlet
             BitpackUtil.Push(this.cameraX, ref c, BITS_CAMERA_X);
             BitpackUtil.Push(this.cameraY, ref c, BITS_CAMERA_Y);
 
-            ulong result = c;
-            BitpackUtil.GetBytes(result, out bytes[writeIndex++], out bytes[writeIndex++], out bytes[writeIndex++]);
+            BitpackUtil.GetBytes(c, out bytes[writeIndex++], out bytes[writeIndex++], out bytes[writeIndex++]);
 
             return 4;
         }
