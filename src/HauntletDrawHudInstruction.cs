@@ -50,9 +50,9 @@ namespace Meldator.NeoRetroBox.Hauntlet
         public override int Serialize(byte[] bytes, ref int writeIndex) {
             // Scores below 255 fit in one byte and are flagged with the One compression, which
             // saves a byte. A score of exactly 255 uses the two-byte form.
-            bool score255 = this.score < 255;
+            bool oneByteScore = this.score < 255;
             int r = 0;
-            if (score255) {
+            if (oneByteScore) {
 				bytes[writeIndex++] = InstructionUtil.PackTypeAndCompression(Type, InstructionCompression.One);
 				// serialize score as a byte
                 bytes[writeIndex++] = (byte)this.score;
