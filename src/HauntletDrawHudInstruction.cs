@@ -68,10 +68,10 @@ namespace Meldator.NeoRetroBox.Hauntlet
             r += 2;
 
             // potions and keys
-            ulong c = 0;
-            BitpackUtil.Push(this.potions, ref c, BITS_POTIONS);
-            BitpackUtil.Push(this.keys, ref c, BITS_KEYS);
-            BitpackUtil.GetBytes(c, out bytes[writeIndex++]);
+            ulong packed = 0;
+            BitpackUtil.Push(this.potions, ref packed, BITS_POTIONS);
+            BitpackUtil.Push(this.keys, ref packed, BITS_KEYS);
+            BitpackUtil.GetBytes(packed, out bytes[writeIndex++]);
             r += 1;
             return r;
         }
@@ -87,10 +87,10 @@ namespace Meldator.NeoRetroBox.Hauntlet
             this.health = InstructionUtil.UnpackUShortFromArray(bytes, ref readIndex);
 
             // potions and keys
-            ulong c = BitpackUtil.FromBytes(bytes[readIndex++]);
+            ulong packed = BitpackUtil.FromBytes(bytes[readIndex++]);
             // Keys were pushed last, so they are popped first.
-            this.keys = BitpackUtil.PopByte(ref c, BITS_KEYS);
-            this.potions = BitpackUtil.PopByte(ref c, BITS_POTIONS);
+            this.keys = BitpackUtil.PopByte(ref packed, BITS_KEYS);
+            this.potions = BitpackUtil.PopByte(ref packed, BITS_POTIONS);
         }
 
         public override bool Matches<TInstruction>(TInstruction instruction) {

@@ -50,12 +50,12 @@ namespace Meldator.NeoRetroBox.Hauntlet
             bytes[writeIndex++] = InstructionUtil.PackTypeAndCompression(Type, InstructionCompression.Raw);
 
             // 6 + 9 + 9 bits = 24 bits... 3 bytes, 4 total
-            ulong c = 0ul;
-            BitpackUtil.Push(this.level, ref c, BITS_LEVEL);
-            BitpackUtil.Push(this.cameraX, ref c, BITS_CAMERA_X);
-            BitpackUtil.Push(this.cameraY, ref c, BITS_CAMERA_Y);
+            ulong packed = 0ul;
+            BitpackUtil.Push(this.level, ref packed, BITS_LEVEL);
+            BitpackUtil.Push(this.cameraX, ref packed, BITS_CAMERA_X);
+            BitpackUtil.Push(this.cameraY, ref packed, BITS_CAMERA_Y);
 
-            BitpackUtil.GetBytes(c, out bytes[writeIndex++], out bytes[writeIndex++], out bytes[writeIndex++]);
+            BitpackUtil.GetBytes(packed, out bytes[writeIndex++], out bytes[writeIndex++], out bytes[writeIndex++]);
 
             return 4;
         }
@@ -64,10 +64,10 @@ namespace Meldator.NeoRetroBox.Hauntlet
 
             // Pops run in the reverse order of the pushes in Serialize, so the last value pushed
             // (cameraY) comes off first. Changing either order alone swaps the fields.
-            ulong c = BitpackUtil.FromBytes(bytes[readIndex++], bytes[readIndex++], bytes[readIndex++]);
-            this.cameraY = BitpackUtil.PopUInt16(ref c, BITS_CAMERA_Y);
-            this.cameraX = BitpackUtil.PopUInt16(ref c, BITS_CAMERA_X);
-            this.level = BitpackUtil.PopByte(ref c, BITS_LEVEL);
+            ulong packed = BitpackUtil.FromBytes(bytes[readIndex++], bytes[readIndex++], bytes[readIndex++]);
+            this.cameraY = BitpackUtil.PopUInt16(ref packed, BITS_CAMERA_Y);
+            this.cameraX = BitpackUtil.PopUInt16(ref packed, BITS_CAMERA_X);
+            this.level = BitpackUtil.PopByte(ref packed, BITS_LEVEL);
 
         }
 
