@@ -51,29 +51,29 @@ namespace Meldator.NeoRetroBox.Hauntlet
             // Scores below 255 fit in one byte and are flagged with the One compression, which
             // saves a byte. A score of exactly 255 uses the two-byte form.
             bool oneByteScore = this.score < 255;
-            int r = 0;
+            int bytesWritten = 0;
             if (oneByteScore) {
 				bytes[writeIndex++] = InstructionUtil.PackTypeAndCompression(Type, InstructionCompression.One);
 				// serialize score as a byte
                 bytes[writeIndex++] = (byte)this.score;
-                r = 1+1;
+                bytesWritten = 1+1;
             } else {
 				bytes[writeIndex++] = InstructionUtil.PackTypeAndCompression(Type, InstructionCompression.Raw);
 				// serialize score as a ushort
                 InstructionUtil.PackUShortInArray(this.score, bytes, ref writeIndex);
-                r = 1+2;
+                bytesWritten = 1+2;
             }
             // Health is always sent as two bytes, whichever form the score takes.
             InstructionUtil.PackUShortInArray(this.health, bytes, ref writeIndex);
-            r += 2;
+            bytesWritten += 2;
 
             // potions and keys
             ulong packed = 0;
             BitpackUtil.Push(this.potions, ref packed, BITS_POTIONS);
             BitpackUtil.Push(this.keys, ref packed, BITS_KEYS);
             BitpackUtil.GetBytes(packed, out bytes[writeIndex++]);
-            r += 1;
-            return r;
+            bytesWritten += 1;
+            return bytesWritten;
         }
 
         public override void Deserialize(InstructionCompression compression, byte[] bytes, ref int readIndex) {
